@@ -1,0 +1,9 @@
+/*
+ * Named by AsymmetricCipherKeyPairGenerator.generateKeyPair only.
+ */
+namespace X509Application.crypto
+{
+    public class AsymmetricCipherKeyPair
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Named by AsymmetricCipherKeyPairGenerator.init only.
+ */
+namespace X509Application.crypto
+{
+    public class KeyGenerationParameters
+    {
+    }
+}
