@@ -61,7 +61,7 @@ namespace NordeRen
                     return;
                 }
 
-                string archivoNuevo = carpeta + (carpeta.EndsWith("\\") ? "" : "\\") + Path.GetFileName(archivo);
+                string archivoNuevo = Path.Combine(carpeta, Path.GetFileName(archivo));
 
 
                 //Borrado de archivo si está ya en carpeta para evitar error de ya existe
