@@ -858,10 +858,14 @@ namespace NordeRen
                     //Si la función no es de subir un archivo (Solicitud, importación, descarga de archivos)
                     MemoryStream anexoXML = new MemoryStream();
                     respuestaWS = Coordinador.InvokeprocesarWS(cadenaXml, anexoXML.ToArray());
+
+                    // Buscar ERROR en xml recibido del webservice
+                    int pError;
+                    if ((pError = respuestaWS.IndexOf("#ERROR")) > -1) return respuestaWS.Substring(pError + 6);
+
                     string xmlDescomprimido = ProcesarDownload(cadenaXml, respuestaWS, pathDownload);
 
                     // Buscar ERROR en xml modificado
-                    int pError;
                     if ((pError = xmlDescomprimido.IndexOf("#ERROR")) > -1) return xmlDescomprimido.Substring(pError + 6);
 
                     if (!("".Equals((xmlDescomprimido))))
