@@ -25,6 +25,15 @@ namespace NordeRen.Tests
             return ejecucion;
         }
 
+        /// <summary>
+        /// Archivo ya procesado de hace 10 días: bajo Mono su fecha de creación sigue a la de modificación
+        /// </summary>
+        static void Viejo(Ejecucion ejecucion, string relativa)
+        {
+            ejecucion.Archivo(relativa, "procesado\n");
+            File.SetLastWriteTime(ejecucion.Ruta(relativa), System.DateTime.Today.AddDays(-10));
+        }
+
         [Theory]
         [InlineData("false")]
         [InlineData("true")]
@@ -52,7 +61,7 @@ namespace NordeRen.Tests
         [InlineData("false", "false")]
         [InlineData("true", "false")]
         [InlineData("true", "true")]
-        public void RendicionesSeDescarganVerificadasYNoSeBajanDosVeces(string encripta, string desencripcion)
+        public void RendicionesSeDescarganVerificadasNoSeBajanDosVecesYLasViejasSeMueven(string encripta, string desencripcion)
         {
             using (Ejecucion ejecucion = Trabajos("N", "S", "N", encripta, desencripcion))
             {
@@ -64,7 +73,11 @@ namespace NordeRen.Tests
                 ejecucion.Archivo("banco/rendiciones/001/RND_C_VIEJA.txt", "fuera de rango\n");
                 File.SetLastWriteTime(ejecucion.Ruta("banco/rendiciones/001/RND_C_VIEJA.txt"), System.DateTime.Today.AddDays(-60));
 
+                Viejo(ejecucion, "datos/rendiciones/RND_P_0.txt");
+
                 string log = ejecucion.Correr("P-001204-01", "C-001-01");
+
+                Assert.True(File.Exists(ejecucion.Ruta("datos/rendiciones/procesadas/RND_P_0.txt")));
 
                 Assert.Equal("rendicion de pagos\n", File.ReadAllText(ejecucion.Ruta("datos/rendiciones/RND_P_1.txt")));
                 Assert.Equal("rendicion de cobranzas\n", File.ReadAllText(ejecucion.Ruta("datos/rendiciones/RND_C_1.txt")));
@@ -75,7 +88,7 @@ namespace NordeRen.Tests
         }
 
         [Fact]
-        public void RechazosDeCadaEnvioSeDescarganDespuesDelEnvio()
+        public void RechazosDeCadaEnvioSeDescarganDespuesDelEnvioYLosViejosSeMueven()
         {
             using (Ejecucion ejecucion = Trabajos("S", "N", "S", "false", "false"))
             {
@@ -83,8 +96,11 @@ namespace NordeRen.Tests
                 ejecucion.Archivo("datos/publicacion/pagos.txt", TrabajosTests.Pagos);
                 ejecucion.Archivo("banco/rechazos/00001/RCH_C_00001.txt", "rechazo de cobranzas\n");
                 ejecucion.Archivo("banco/rechazos/00002/RCH_P_00002.txt", "rechazo de pagos\n");
+                Viejo(ejecucion, "datos/rechazos/RCH_C_00000.txt");
 
                 ejecucion.Correr();
+
+                Assert.True(File.Exists(ejecucion.Ruta("datos/rechazos/procesados/RCH_C_00000.txt")));
 
                 Assert.Equal("rechazo de cobranzas\n", File.ReadAllText(ejecucion.Ruta("datos/rechazos/RCH_C_00001.txt")));
                 Assert.Equal("rechazo de pagos\n", File.ReadAllText(ejecucion.Ruta("datos/rechazos/RCH_P_00002.txt")));
