@@ -13,12 +13,7 @@ namespace NordeRen.FileHelper
         /// </summary>
         public static string ToString(byte[] bytes)
         {
-            StringBuilder hex = new StringBuilder(bytes.Length * 2);
-            foreach (byte b in bytes)
-            {
-                hex.Append(b.ToString("X2"));
-            }
-            return hex.ToString();
+            return BitConverter.ToString(bytes).Replace("-", "");
         }
 
         /// <summary>
