@@ -118,6 +118,7 @@ namespace X509Application
             XMLRSAParameters(x509cer, TypeKey.PublicKey);
             mod = new BigInteger(Convert.FromBase64String(_MODULUS));
             pubExp = new BigInteger(Convert.FromBase64String(_EXPONENT));
+            pubParameters = new RSAKeyParameters(false, mod, pubExp);
         }
 
         /// <summary>
@@ -168,7 +169,7 @@ namespace X509Application
                 switch (type)
                 {
                     case StringType.Hex: return HexEncoding.ToString(buffer);
-                    case StringType.ASCII: return Encoding.ASCII.GetString(buffer);
+                    case StringType.ASCII: return Encoding.GetEncoding("iso-8859-1").GetString(buffer);
                     case StringType.B64: return Convert.ToBase64String(buffer);
                     default: return "";
                 }
@@ -207,7 +208,7 @@ namespace X509Application
                         data = HexEncoding.GetBytes(strData, out data_size);
                         break;
                     case StringType.ASCII:
-                        data = Helper.ConvertToBytes(strData);
+                        data = Encoding.GetEncoding("iso-8859-1").GetBytes(strData);
                         break;
                     case StringType.B64:
                         data = Convert.FromBase64String(strData);
@@ -224,7 +225,14 @@ namespace X509Application
                         cipher = new PKCS1Encoding(((PKCS1Encoding)cipher).getUnderlyingCipher());
                         cipher.init(false, privParameters); break;
                 }
-                data = cipher.processBlock(data, 0, data.Length);
+                //Iteration decipher for partials
+                MemoryStream memoryStream = new MemoryStream();
+                for (int offset = 0; offset < data.Length; offset += cipher.getInputBlockSize())
+                {
+                    byte[] data_decrypted = cipher.processBlock(data, offset, Math.Min(cipher.getInputBlockSize(), data.Length - offset));
+                    memoryStream.Write(data_decrypted, 0, data_decrypted.Length);
+                }
+                data = memoryStream.ToArray();
                 return Encoding.ASCII.GetString(data);
             }
             catch (Exception ex)
