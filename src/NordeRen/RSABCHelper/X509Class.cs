@@ -385,10 +385,12 @@ namespace NordeRen.RSABCHelper
             catch (CryptographicException e)
             {
                 Log.write("Error Cryptográfico en seteo del certificado digital. Error: " + e.Message.Trim());
+                throw;
             }
             catch (Exception e)
             {
                 Log.write("Error en seteo del certificado digital. Error: " + e.Message.Trim());
+                throw;
             }
             
 			i=0;
