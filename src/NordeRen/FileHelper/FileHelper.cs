@@ -24,15 +24,16 @@ namespace NordeRen.FileHelper
             
             FileInfo fi = new FileInfo(filePathToSend);
             long longFile = fi.Length;
-            FileStream fileSend = new FileStream(filePathToSend,FileMode.Open, FileAccess.Read);
-            BinaryReader reader = new BinaryReader(fileSend);
-            
-            byte[] fileToDownload=reader.ReadBytes(System.Convert.ToInt32(longFile));
-            
-            reader.Close();
-            fileSend.Close();
+            using (FileStream fileSend = new FileStream(filePathToSend,FileMode.Open, FileAccess.Read))
+            using (BinaryReader reader = new BinaryReader(fileSend))
+            {
+                byte[] fileToDownload=reader.ReadBytes(System.Convert.ToInt32(longFile));
 
-            return new MemoryStream(fileToDownload);
+                reader.Close();
+                fileSend.Close();
+
+                return new MemoryStream(fileToDownload);
+            }
         }
 
         public static byte[] getFileDataFromXml(String cadenaXml)
@@ -55,15 +56,16 @@ namespace NordeRen.FileHelper
 
             FileInfo fi = new FileInfo(filePathToSend);
             long longFile = fi.Length;
-            FileStream fileSend = new FileStream(filePathToSend, FileMode.Open, FileAccess.Read);
-            BinaryReader reader = new BinaryReader(fileSend);
+            using (FileStream fileSend = new FileStream(filePathToSend, FileMode.Open, FileAccess.Read))
+            using (BinaryReader reader = new BinaryReader(fileSend))
+            {
+                byte[] fileToDownload = reader.ReadBytes(System.Convert.ToInt32(longFile));
 
-            byte[] fileToDownload = reader.ReadBytes(System.Convert.ToInt32(longFile));
+                reader.Close();
+                fileSend.Close();
 
-            reader.Close();
-            fileSend.Close();
-
-            return fileToDownload;
+                return fileToDownload;
+            }
         }
 
         public static byte[] convertToUnixFormat(byte[] buffer)
@@ -105,9 +107,11 @@ namespace NordeRen.FileHelper
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
-            System.IO.StreamReader sr = new System.IO.StreamReader(xmlFileName, Encoding.UTF8);
-            xmlDoc.Load(sr);
-            sr.Close();
+            using (System.IO.StreamReader sr = new System.IO.StreamReader(xmlFileName, Encoding.UTF8))
+            {
+                xmlDoc.Load(sr);
+                sr.Close();
+            }
             return xmlDoc.InnerXml;
         }  
                         
@@ -176,15 +180,15 @@ namespace NordeRen.FileHelper
             string linea = fileTextSend.ReadLine();
             string fileEncryption = "";
             
-            //se manda a agregar todo el contenido del archivo a una variable
+            //se manda a agregar todo el contenido del archivo a una variable, con fin de línea UNIX como en el envío
             while (linea != null)
             {
-                fileEncryption += linea;
+                fileEncryption += linea + "\n";
                 linea = fileTextSend.ReadLine();
             }
             fileTextSend.Close();
 
-            fileEncryption = System.Convert.ToBase64String(Helper.ConvertToBytes(fileEncryption));
+            fileEncryption = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(fileEncryption));
             xmlNodeFile.InnerText = fileEncryption;
             //se escribe el xml parceado en el archivo 
             System.IO.StreamWriter sw = new System.IO.StreamWriter(ConfigurationManager.AppSettings["archivoXmlContingencia"]);
