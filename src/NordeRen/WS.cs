@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Globalization;
 using System.Net.NetworkInformation;
+using System.Security;
 
 namespace NordeRen
 {
@@ -63,38 +64,47 @@ namespace NordeRen
 
             string userERROR;
             string linea;
-            while ((linea = objReader.ReadLine()) != null)
+            try
             {
-                string secID = linea.Substring(0, 1);
-                if (secID == "H")
+                while ((linea = objReader.ReadLine()) != null)
                 {
-                    //Header
-                    userERROR = linea.Substring(1, 11);
-                    if(!long.TryParse(userERROR, out cuit))
+                    string secID = linea.Substring(0, 1);
+                    if (secID == "H")
                     {
-                        Log.write(string.Format("Error en CUIT {0}...Proceso cancelado... Por favor verifique", userERROR));
-                        objReader.Close();
-                        objReader = null;
-                        return false;
+                        //Header
+                        userERROR = linea.Substring(1, 11);
+                        if(!long.TryParse(userERROR, out cuit))
+                        {
+                            Log.write(string.Format("Error en CUIT {0}...Proceso cancelado... Por favor verifique", userERROR));
+                            objReader.Close();
+                            objReader = null;
+                            return false;
+                        }
+                        codProducto = linea.Substring(13, 3);
+                        if (codProducto == "001") modulo = "C";
+                        else modulo = "P";
+                        nroEnvio = linea.Substring(21, 5);
+                        instancia = linea.Substring(16, 2);
+                        if(modulo == "C") ult_rend = linea.Substring(26, 5);
                     }
-                    codProducto = linea.Substring(13, 3);
-                    if (codProducto == "001") modulo = "C";
-                    else modulo = "P";
-                    nroEnvio = linea.Substring(21, 5);
-                    instancia = linea.Substring(16, 2);
-                    if(modulo == "C") ult_rend = linea.Substring(26, 5);
+                    if (secID == "D" && modulo == "C")
+                    {
+                        //Importe del detalle para vto 2
+                        importevto2 += double.Parse(linea.Substring(160, 15)) / 100;
+                    }
+                    if (secID == "T" && modulo == "C")
+                    {
+                        //Trailer archivos cobranzas
+                        cant_reg = int.Parse(linea.Substring(31, 7));
+                        importevto1 = double.Parse(linea.Substring(1, 15)) / 100;
+                    }
                 }
-                if (secID == "D" && modulo == "C")
-                {
-                    //Importe del detalle para vto 2
-                    importevto2 += double.Parse(linea.Substring(160, 15)) / 100;
-                }
-                if (secID == "T" && modulo == "C")
-                {
-                    //Trailer archivos cobranzas
-                    cant_reg = int.Parse(linea.Substring(31, 7));
-                    importevto1 = double.Parse(linea.Substring(1, 15)) / 100;
-                }
+            }
+            catch (Exception ex)
+            {
+                Log.write(string.Format("Error en el archivo {0}: {1}...Proceso cancelado... Por favor verifique", Path.GetFileName(archivo), ex.Message));
+                objReader.Close();
+                return false;
             }
             objReader.Close();
             objReader = null;
@@ -602,17 +612,17 @@ namespace NordeRen
                                 sw.WriteLine("\t\t<tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc>");
                             }
                             sw.WriteLine("\t</firmantes>");
-                            sw.WriteLine("\t<archivo>" + archivo + "</archivo>");
+                            sw.WriteLine("\t<archivo>" + SecurityElement.Escape(archivo) + "</archivo>");
                             sw.WriteLine("</pedido>");
                             break;
                         case "2":
-                            sw.WriteLine("\t<archivo>" + archivo + "</archivo>");
-                            sw.WriteLine("\t<directorioDownload>" + pedido.directorioDownload + "</directorioDownload>");
+                            sw.WriteLine("\t<archivo>" + SecurityElement.Escape(archivo) + "</archivo>");
+                            sw.WriteLine("\t<directorioDownload>" + SecurityElement.Escape(pedido.directorioDownload) + "</directorioDownload>");
                             sw.WriteLine("</pedido>");
                             break;
                         case "3":
-                            sw.WriteLine("\t<archivo>" + archivo + "</archivo>");
-                            sw.WriteLine("\t<directorioDownload>" + pedido.directorioDownload + "</directorioDownload>");
+                            sw.WriteLine("\t<archivo>" + SecurityElement.Escape(archivo) + "</archivo>");
+                            sw.WriteLine("\t<directorioDownload>" + SecurityElement.Escape(pedido.directorioDownload) + "</directorioDownload>");
                             sw.WriteLine("</pedido>");
                             break;
                         case "5":
@@ -650,13 +660,13 @@ namespace NordeRen
                                 sw.WriteLine("\t\t<tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc><tpoDoc></tpoDoc><nroDoc></nroDoc>");
                             }
                             sw.WriteLine("\t</firmantes>");
-                            sw.WriteLine("\t<archivo>" + archivo + "</archivo>");
+                            sw.WriteLine("\t<archivo>" + SecurityElement.Escape(archivo) + "</archivo>");
                             sw.WriteLine("</pedido>");
                             break;
                         case "2":
                             sw.WriteLine("\t<tpoArchivo>" + pedido.tpoArchivo + "</tpoArchivo>");
-                            sw.WriteLine("\t<archivo>" + archivo + "</archivo>");
-                            sw.WriteLine("\t<directorioDownload>" + pedido.directorioDownload + "</directorioDownload>");
+                            sw.WriteLine("\t<archivo>" + SecurityElement.Escape(archivo) + "</archivo>");
+                            sw.WriteLine("\t<directorioDownload>" + SecurityElement.Escape(pedido.directorioDownload) + "</directorioDownload>");
                             sw.WriteLine("</pedido>");
                             break;
                         case "3":
