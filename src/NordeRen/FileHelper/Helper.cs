@@ -69,9 +69,8 @@ namespace NordeRen.FileHelper
              String strUTFHexValue = "";
              for (int i = 0; i < vdata.Length; i++)
              {
-                 // The "x" format adds no leading zero, so {10, 255} gives "aff" and the output
-                 // length depends on the values.
-                 tmparraySTRING[i] = vdata[i].ToString("x");
+                 // The "x2" format writes two digits per byte, so {10, 255} gives "0aff".
+                 tmparraySTRING[i] = vdata[i].ToString("x2");
                  strUTFHexValue += tmparraySTRING[i];
              }
 

@@ -45,13 +45,13 @@ namespace NordeRen.FileHelper
 				{
 					zip.AddEntry(zipname + ".txt", memStr);
 					zip.Save(zipContent);
-                    // The stream is rewound so the caller reads the zip from its start. Any
-                    // exception in this try block is caught and not rethrown.
+                    // The stream is rewound so the caller reads the zip from its start.
                     zipContent.Position = 0;
 				}
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 
 		}

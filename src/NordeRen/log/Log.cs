@@ -38,10 +38,12 @@ namespace NordeRen.log
                     try
                     {
                         //si ocurre excepcion en creacion de eventLog, no guardar en el event log
-                        EventLog eventLog1 = new EventLog();
-                        eventLog1.Source = "NordeRen";
-                        eventLog1.WriteEntry(mensaje);
-                        eventLog1.Close();
+                        using (EventLog eventLog1 = new EventLog())
+                        {
+                            eventLog1.Source = "NordeRen";
+                            eventLog1.WriteEntry(mensaje);
+                            eventLog1.Close();
+                        }
                     }
                     catch
                     {
