@@ -17,18 +17,21 @@ namespace NordeRen.Tests
         }
 
         [Fact]
-        public void ArchivoVacioYCuitErroneoNoSeEnvian()
+        public void ArchivoVacioCuitErroneoOLineaVaciaNoSeEnvian()
         {
             using (Ejecucion ejecucion = SoloEnvios())
             {
                 ejecucion.IniciarBanco();
                 ejecucion.Archivo("datos/publicacion/vacio.txt", "");
                 ejecucion.Archivo("datos/publicacion/malcuit.txt", TrabajosTests.Cobranzas.Replace("H20123456786", "H2012345678X"));
+                ejecucion.Archivo("datos/publicacion/lineavacia.txt", TrabajosTests.Cobranzas + "\r\n");
 
                 string log = ejecucion.Correr();
 
                 Assert.Contains("esta vacío", log);
                 Assert.Contains("Error en CUIT 2012345678X", log);
+                Assert.Contains("Error en el archivo lineavacia.txt", log);
+                Assert.Contains("Fin del proceso", log);
                 Assert.False(Directory.Exists(Path.Combine(ejecucion.Banco, "recibidos")));
                 Assert.True(File.Exists(ejecucion.Ruta("datos/publicacion/malcuit.txt")));
             }
@@ -47,7 +50,7 @@ namespace NordeRen.Tests
 
                 string log = ejecucion.Correr();
 
-                Assert.Contains("<codigo>125</codigo>", log);
+                Assert.Matches("<codigo>125</codigo>.*noexiste\\.pfx.*</descripcion>", log);
                 Assert.Contains("Mensaje del servidor: Certificado del cliente no encontrado", log);
                 Assert.False(Directory.Exists(Path.Combine(ejecucion.Banco, "recibidos")));
                 Assert.False(File.Exists(ejecucion.Ruta("datos/rendiciones/RND_C_1.txt")));

@@ -1,5 +1,8 @@
+using System;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Xml;
 using NordeRen.RSABCHelper;
 using Xunit;
 
@@ -41,6 +44,29 @@ namespace NordeRen.Tests
 
             Assert.Equal("clave3des", RSABCHelper.RSABCHelper.DecryptRSA(cliente, sellada, TypeKey.PrivateKey, StringType.Hex));
             Assert.ThrowsAny<System.Exception>(() => RSABCHelper.RSABCHelper.DecryptRSA(new X509Class("certificados/banco.cer"), sellada, TypeKey.PublicKey, StringType.Hex));
+        }
+
+        [Fact]
+        public void RsaDescifraVariosBloquesTextoAsciiYLoCifradoConElConstructorDeSoloCertificado()
+        {
+            X509Class cliente = Cliente();
+            string largo = new string('x', 600);
+            string cifrado = new X509Application.RSA(new X509Certificate2("certificados/cliente.cer")).RSAEncrypt(Encoding.ASCII.GetBytes(largo), StringType.Hex, TypeKey.PublicKey);
+            Assert.Equal(largo, cliente.RSADecrypt(cifrado, StringType.Hex, TypeKey.PrivateKey));
+
+            string ascii = cliente.RSAEncrypt(Encoding.ASCII.GetBytes("clave3des"), StringType.ASCII, TypeKey.PrivateKey);
+            Assert.Equal("clave3des", new X509Class("certificados/cliente.cer").RSADecrypt(ascii, StringType.ASCII, TypeKey.PublicKey));
+        }
+
+        [Fact]
+        public void ContingenciaGuardaElArchivoConSusLineasYAcentos()
+        {
+            File.WriteAllText("contingencia.txt", "Línea ñ\r\nSegunda\r\n");
+            FileHelper.FileHelper.generarXmlContingencia("<pedido><archivo>contingencia.txt</archivo></pedido>");
+
+            XmlDocument contingencia = new XmlDocument();
+            contingencia.Load("contingencia.xml");
+            Assert.Equal("Línea ñ\nSegunda\n", Encoding.UTF8.GetString(Convert.FromBase64String(contingencia.SelectSingleNode("//archivo").InnerText)));
         }
 
         [Fact]

@@ -43,10 +43,12 @@ namespace NordeRen.Tests
             {
                 ejecucion.Archivo("datos/publicacion/cobranzas.txt", TrabajosTests.Cobranzas);
                 ejecucion.Archivo("datos/publicacion/pagos.txt", TrabajosTests.Pagos);
+                ejecucion.Archivo("datos/publicacion/pagos&otros.txt", TrabajosTests.Pagos);
 
                 ejecucion.Correr();
 
                 Assert.Equal(TrabajosTests.Cobranzas.Replace("\r\n", "\n"), File.ReadAllText(Path.Combine(ejecucion.Banco, "recibidos", "cobranzas.txt")));
+                Assert.True(File.Exists(Path.Combine(ejecucion.Banco, "recibidos", "pagos&otros.txt")));
                 Assert.Equal(TrabajosTests.Pagos.Replace("\r\n", "\n"), File.ReadAllText(Path.Combine(ejecucion.Banco, "recibidos", "pagos.txt")));
                 string pedido = File.ReadAllText(ejecucion.Ruta("datos/publicacion/enviados/cobranzas.xml"));
                 Assert.Contains("<importevto1>12345</importevto1>", pedido);
