@@ -3,7 +3,7 @@
  * operation has a blocking method plus a Begin/End pair for the asynchronous pattern. Every call
  * serializes its arguments in RPC style, posts them to Url with an empty SOAPAction, and returns
  * the reply element named result as slot 0 of the result array. Url, Proxy and ClientCertificates
- * are inherited settings that must be set before a call; Connector sets all three and then calls
+ * are inherited settings that must be set before a call; Coordinador sets all three and then calls
  * only procesarWS.
  */
 using System;
@@ -182,7 +182,7 @@ namespace NordeRen.Connector
         [return: SoapElement("result")]
         public string procesarWS(string cadenaXml, object anexo)
         {
-            // Connector calls this with the request XML and the attachment bytes. When there is no
+            // Coordinador calls this with the request XML and the attachment bytes. When there is no
             // attachment it sends an empty array.
             object[] results = this.Invoke("procesarWS", new object[] { cadenaXml, anexo });
             return (string)results[0];

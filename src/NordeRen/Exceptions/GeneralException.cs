@@ -1,5 +1,5 @@
 /*
- * An exception that carries a string error code. Connector reads this code to build its error
+ * An exception that carries a string error code. Coordinador reads this code to build its error
  * reply.
  */
 using System;

@@ -17,7 +17,7 @@ using X509Application.crypto;
 namespace NordeRen.RSABCHelper
 {
     /// <summary>
-    /// Connector passes X509CertificateStore. The explicit values keep the numbers stable if the
+    /// Coordinador passes X509CertificateStore. The explicit values keep the numbers stable if the
     /// members are reordered.
     /// </summary>
     public enum X509CertificateType
