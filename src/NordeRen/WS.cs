@@ -732,14 +732,14 @@ namespace NordeRen
             catch (System.Xml.XmlException e)
             {
                 Log.write("ERROR: " + e.StackTrace);
-                Log.write("Respuesta obtenida del servidor: " + Respuesta.armarMensajeError("46", e.Message));
+                Log.write("Respuesta obtenida del servidor: " + Respuesta.armarMensajeError(Respuesta.ERROR_XML, e.Message));
                 return false;
 
             }
             catch (System.IO.FileNotFoundException ex)
             {
                 Log.write("ERROR: " + ex.StackTrace);
-                Log.write("Respuesta obtenida del servidor: " + Respuesta.armarMensajeError("123", ex.Message));
+                Log.write("Respuesta obtenida del servidor: " + Respuesta.armarMensajeError(Respuesta.ARCHIVO_ENTRADA_NO_ENCONTRADO, ex.Message));
                 return false;
 
             }
@@ -832,7 +832,7 @@ namespace NordeRen
             if (!validador.Validate(cadenaXml))
             {
                 Log.write("Error en la Validación del mensaje. " + validador.getErrorMessage());
-                return Respuesta.armarMensajeError("46", validador.getErrorMessage());
+                return Respuesta.armarMensajeError(Respuesta.ERROR_XML, validador.getErrorMessage());
             }
 
             Log.write("Mensaje validado correctamente");
@@ -888,18 +888,18 @@ namespace NordeRen
             catch (RuntimeCryptoException rcex)
             {
                 Log.write("Error: " + rcex.StackTrace);
-                return Respuesta.armarMensajeError("83");
+                return Respuesta.armarMensajeError(Respuesta.ERROR_ENCRIPCION);
             }
             catch (FileNotFoundException fnfe)
             {
                 Log.write("Error: " + fnfe.StackTrace);
-                return Respuesta.armarMensajeError("81");
+                return Respuesta.armarMensajeError(Respuesta.ARCHIVO_A_IMPORTAR_NO_ENCONTRADO);
             }
             catch (Exception ex)
             {
                 Log.write("Error: " + ex.StackTrace);
                 Log.write(ex.Message);
-                return Respuesta.armarMensajeError("45");
+                return Respuesta.armarMensajeError(Respuesta.ERROR_COMUNICACIONES);
             }
 
         }
@@ -974,7 +974,7 @@ namespace NordeRen
                 }
                 catch (Exception e)
                 {
-                    string mensajeError = Respuesta.armarMensajeErrorConReemplazo("125", e.Message, "XXXX", X509StoreName);
+                    string mensajeError = Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, e.Message, "XXXX", X509StoreName);
                     Log.write("Error: " + mensajeError);
                     return "#ERROR" + mensajeError;
                 }
@@ -1018,7 +1018,7 @@ namespace NordeRen
                     }
                     catch (Exception e)
                     {
-                        string mensajeError = Respuesta.armarMensajeError("126", e.Message);
+                        string mensajeError = Respuesta.armarMensajeError(Respuesta.CERTIFICADO_BANCO_NO_ENCONTRADO, e.Message);
                         Log.write("Error: " + mensajeError);
                         return "#ERROR" + mensajeError;
                     }
@@ -1094,7 +1094,7 @@ namespace NordeRen
                     }
                     catch (Exception e)
                     {
-                        string mensajeError = Respuesta.armarMensajeErrorConReemplazo("125", e.Message, "XXXX", X509StoreName);
+                        string mensajeError = Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, e.Message, "XXXX", X509StoreName);
                         Log.write("Error: " + mensajeError);
                         return "#ERROR" + mensajeError;
                     }
@@ -1140,7 +1140,7 @@ namespace NordeRen
                             }
                             catch (Exception e)
                             {
-                                string mensajeError = Respuesta.armarMensajeError("126", e.Message);
+                                string mensajeError = Respuesta.armarMensajeError(Respuesta.CERTIFICADO_BANCO_NO_ENCONTRADO, e.Message);
                                 Log.write("Error: " + mensajeError);
                                 return "#ERROR" + mensajeError;
                             }
@@ -1191,8 +1191,8 @@ namespace NordeRen
 
             if (Boolean.Parse(ConfigurationManager.AppSettings["desencripcion_automatica"]) && !strongEncryption)
             {
-                Log.write("Error " + Respuesta.armarMensajeError("121"));
-                return Respuesta.armarMensajeError("121");
+                Log.write("Error " + Respuesta.armarMensajeError(Respuesta.ERROR_TAGS_ENCR_DESENCR));
+                return Respuesta.armarMensajeError(Respuesta.ERROR_TAGS_ENCR_DESENCR);
             }
 
             return null;
@@ -1254,7 +1254,7 @@ namespace NordeRen
             catch (Exception e)
             {
                 Log.write("Error: " + e.StackTrace);
-                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo("125", e.Message, "XXXX", X509StoreName);
+                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, e.Message, "XXXX", X509StoreName);
             }
 
             if (strongEncryption)
@@ -1308,7 +1308,7 @@ namespace NordeRen
                 catch (Exception e)
                 {
                     Log.write("Error: " + e.StackTrace);
-                    return Respuesta.armarMensajeError("82");
+                    return Respuesta.armarMensajeError(Respuesta.ERROR_COMPACTACION);
                 }
                 // FIN DE PROCESO DE DESCOMPRESION 
 
@@ -1353,7 +1353,7 @@ namespace NordeRen
                         }
                         else
                         {
-                            return Respuesta.armarMensajeError("118");
+                            return Respuesta.armarMensajeError(Respuesta.MENSAJE_118);
                         }
                     }
                     else
@@ -1361,7 +1361,7 @@ namespace NordeRen
                         // no hay documentos encriptados para chequear en este respuesta
                         if (null == datosEncriptados)
                         {
-                            return Respuesta.armarMensajeError("119");
+                            return Respuesta.armarMensajeError(Respuesta.MENSAJE_119);
                         }
 
                         doNotVerifySigningOfCreatedFiles = DesencriptarData(datosEncriptados, clave3DesDesencriptada);
@@ -1379,13 +1379,13 @@ namespace NordeRen
                     catch (Exception e)
                     {
                         Log.write("Error: " + e.StackTrace);
-                        return "#ERROR" + Respuesta.armarMensajeError("126", e.Message);
+                        return "#ERROR" + Respuesta.armarMensajeError(Respuesta.CERTIFICADO_BANCO_NO_ENCONTRADO, e.Message);
                     }
                     string datosDesencriptados = RSABCHelper.RSABCHelper.DecryptRSA(certificadorcert, firmabcra, TypeKey.PublicKey, StringType.Hex);
 
                     if (!x509certificado.MD5HashCompare(doNotVerifySigningOfCreatedFiles, datosDesencriptados))
                     {
-                        return Respuesta.armarMensajeError("122");
+                        return Respuesta.armarMensajeError(Respuesta.FIRMA_DIG_INVALIDA);
                     }
                 }
             }

@@ -104,7 +104,7 @@ namespace NordeRen.Connector
             catch (Exception erro)
             {
                 Log.write("Error: " + erro.StackTrace);
-                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo("125", erro.Message, "XXXX", clientStoreName);
+                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, erro.Message, "XXXX", clientStoreName);
 
             }
 
