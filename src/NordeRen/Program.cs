@@ -127,9 +127,9 @@ namespace NordeRen
 
                     for (int i = 0; i < args.Length; i++)
                     {
-                        string[] codiNsInst = args[i].Split('-');
-                        if (codiNsInst[0] == "P" || codiNsInst[0] == "C")
-                            WS.Buscar_Rendiciones(PathRendicion, false, codiNsInst[0], codiNsInst[1], codiNsInst[2]);
+                        string[] partes = args[i].Split('-');
+                        if (partes[0] == "P" || partes[0] == "C")
+                            WS.Buscar_Rendiciones(PathRendicion, false, partes[0], partes[1], partes[2]);
 
                     }
                 }

@@ -62,7 +62,7 @@ namespace NordeRen
                 return false;
             }
 
-            string userERROR;
+            string sCuit;
             string linea;
             try
             {
@@ -72,10 +72,10 @@ namespace NordeRen
                     if (secID == "H")
                     {
                         //Header
-                        userERROR = linea.Substring(1, 11);
-                        if(!long.TryParse(userERROR, out cuit))
+                        sCuit = linea.Substring(1, 11);
+                        if(!long.TryParse(sCuit, out cuit))
                         {
-                            Log.write(string.Format("Error en CUIT {0}...Proceso cancelado... Por favor verifique", userERROR));
+                            Log.write(string.Format("Error en CUIT {0}...Proceso cancelado... Por favor verifique", sCuit));
                             objReader.Close();
                             objReader = null;
                             return false;
@@ -193,7 +193,7 @@ namespace NordeRen
         /// </summary>
         /// <param name="pathRendiciones">Carpeta donde se buscan y descargan las rendiciones</param>
         /// <returns>El resultado del procesamiento del pedido.</returns>
-        public static bool Buscar_Rendiciones(string pathRendiciones, bool genlog, string modulomoduloRioserv, string producto, string instancia)
+        public static bool Buscar_Rendiciones(string pathRendiciones, bool genlog, string moduloRioserv, string producto, string instancia)
         {
             string cuitNumber = ConfigurationManager.AppSettings["X509StoreNameCuit"];
 
@@ -201,14 +201,14 @@ namespace NordeRen
             String archivo = "CONS_RND_" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss");
             XmlPedido objPedido = new XmlPedido();
             string rutaarchivoXML = Path.Combine(pathRendiciones, archivo + ".xml");
-            if (modulomoduloRioserv == "P")
+            if (moduloRioserv == "P")
                 Log.write("Consultando rendiciones de pagos disponibles en el banco para el acuerdo " + producto + " " + instancia + "...");
             else
                 Log.write("Consultando rendiciones de cobranzas disponibles en el banco para el acuerdo " + producto + " " + instancia + "...");
             try
             {
-                objPedido.moduloRioserv = modulomoduloRioserv;
-                if (modulomoduloRioserv == "P")
+                objPedido.moduloRioserv = moduloRioserv;
+                if (moduloRioserv == "P")
                     objPedido.funcion = "5";
                 else
                     objPedido.funcion = "6";
@@ -252,8 +252,8 @@ namespace NordeRen
                                     Log.write("Iniciando descarga de archivo  \"" + archivosrend + "\"");
                                     string rutaXMLArchDescarga = Path.Combine(pathRendiciones, Path.GetFileNameWithoutExtension(archivosrend) + ".xml");
                                     XmlPedido objPedidodescarga = new XmlPedido();
-                                    objPedidodescarga.moduloRioserv = modulomoduloRioserv;
-                                    if (modulomoduloRioserv == "P")
+                                    objPedidodescarga.moduloRioserv = moduloRioserv;
+                                    if (moduloRioserv == "P")
                                         objPedidodescarga.funcion = "2";
                                     else
                                         objPedidodescarga.funcion = "3";
@@ -311,7 +311,7 @@ namespace NordeRen
             }
             catch (Exception exc)
             {
-                if (modulomoduloRioserv == "P")
+                if (moduloRioserv == "P")
                     Log.write("ERROR (FUNCION 5): " + exc.Message);
                 else
                     Log.write("ERROR (FUNCION 6): " + exc.Message);
@@ -320,7 +320,7 @@ namespace NordeRen
             finally
             {
                 File.Delete(rutaarchivoXML);
-                if (modulomoduloRioserv == "P")
+                if (moduloRioserv == "P")
                     Log.write("Fin del proceso de búsqueda de rendiciones de pagos.");
                 else
                     Log.write("Fin del proceso de búsqueda de rendiciones de cobranzas."); 
@@ -1025,13 +1025,13 @@ namespace NordeRen
                     clave = RSABCHelper.RSABCHelper.EncryptRSA(certificadorcert, cadenaXmlStrongEncrypted, TypeKey.PublicKey, StringType.Hex).ToLower();
                 }
                 XmlNodeList datos = doc.GetElementsByTagName("firmantes");
-                string invade = "";
+                string firmantesValue = "";
                 foreach (XmlNode nodes in datos)
                 {
-                    invade = nodes.InnerXml;
+                    firmantesValue = nodes.InnerXml;
                 }
 
-                string hashCreadoFirmante = x509certificado.MD5HashCreate(invade);
+                string hashCreadoFirmante = x509certificado.MD5HashCreate(firmantesValue);
 
                 //crea un firmaFirmante usando el certificado deste lado
                 string firmaFirmante = RSABCHelper.RSABCHelper.EncryptRSA(x509certificado, hashCreadoFirmante.ToLower(), TypeKey.PrivateKey, StringType.Hex);
@@ -1078,10 +1078,10 @@ namespace NordeRen
                     //consigue el nodo datos para hacer hash
                     XmlNodeList firmantes = doc.GetElementsByTagName("firmantes");
 
-                    string invade = "";
+                    string firmantesValue = "";
                     foreach (XmlNode nodes in firmantes)
                     {
-                        invade = nodes.InnerXml;
+                        firmantesValue = nodes.InnerXml;
                     }
 
                     string X509SearchString = ConfigurationManager.AppSettings["X509SearchString"];
@@ -1099,7 +1099,7 @@ namespace NordeRen
                         return "#ERROR" + mensajeError;
                     }
 
-                    string hashCreado = x509certificado.MD5HashCreate(invade);
+                    string hashCreado = x509certificado.MD5HashCreate(firmantesValue);
                     string firmaFirmante = RSABCHelper.RSABCHelper.EncryptRSA(x509certificado, hashCreado.ToLower(), TypeKey.PrivateKey, StringType.Hex);
 
                     if (doc.SelectSingleNode("//firmaFirmante") == null)
@@ -1228,7 +1228,7 @@ namespace NordeRen
 
             // PROCESO DE DESCOMPRESION DE ARCHIVOS
             string downloadFilePath = "";
-            string doNotVerifySigningOfCreatedFiles = "";
+            string datosFirmados = "";
             if (null != node && null != directorioOrig)
             {
                 downloadFilePath = Path.Combine(directorioOrig.InnerText, nodeOrig.InnerText);
@@ -1334,7 +1334,7 @@ namespace NordeRen
             if ((null != firma)
                 && firma.InnerText.Length > 0)
             {
-                if (doNotVerifySigningOfCreatedFiles == null || "".Equals(doNotVerifySigningOfCreatedFiles))
+                if (datosFirmados == null || "".Equals(datosFirmados))
                 {
                     // ESTE PROCESO SOLO SE INICIA SI 
                     // EL PROPIO ARCHIVO O 
@@ -1349,7 +1349,7 @@ namespace NordeRen
                         {
                             string datosInnerXml = datosNode.InnerXml;
                             datosInnerXml = XMLValidator.covertSpecialCharacter(datosInnerXml);
-                            doNotVerifySigningOfCreatedFiles = "<datos>" + datosInnerXml + "</datos>";
+                            datosFirmados = "<datos>" + datosInnerXml + "</datos>";
                         }
                         else
                         {
@@ -1364,7 +1364,7 @@ namespace NordeRen
                             return Respuesta.armarMensajeError(Respuesta.MENSAJE_119);
                         }
 
-                        doNotVerifySigningOfCreatedFiles = DesencriptarData(datosEncriptados, clave3DesDesencriptada);
+                        datosFirmados = DesencriptarData(datosEncriptados, clave3DesDesencriptada);
                     }
 
                     // el bcra solamente pude verifcar en desencriptado por lo tanto
@@ -1383,7 +1383,7 @@ namespace NordeRen
                     }
                     string datosDesencriptados = RSABCHelper.RSABCHelper.DecryptRSA(certificadorcert, firmabcra, TypeKey.PublicKey, StringType.Hex);
 
-                    if (!x509certificado.MD5HashCompare(doNotVerifySigningOfCreatedFiles, datosDesencriptados))
+                    if (!x509certificado.MD5HashCompare(datosFirmados, datosDesencriptados))
                     {
                         return Respuesta.armarMensajeError(Respuesta.FIRMA_DIG_INVALIDA);
                     }

@@ -94,17 +94,17 @@ namespace NordeRen.Connector
             {
                 x509Certificate = new X509Class(cuitSearchString, clientStoreName, cuitStoreName, X509CertificateType.X509CertificateStore);
             }
-            catch (GeneralException colect)
+            catch (GeneralException gex)
             {
-                Log.write("Error: " + colect.StackTrace);
+                Log.write("Error: " + gex.StackTrace);
                 // A GeneralException supplies its own error code. Any other exception uses code
                 // 125.
-                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(colect.getCodigoError(), colect.Message, "XXXX", clientStoreName);
+                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(gex.getCodigoError(), gex.Message, "XXXX", clientStoreName);
             }
-            catch (Exception erro)
+            catch (Exception ex)
             {
-                Log.write("Error: " + erro.StackTrace);
-                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, erro.Message, "XXXX", clientStoreName);
+                Log.write("Error: " + ex.StackTrace);
+                return "#ERROR" + Respuesta.armarMensajeErrorConReemplazo(Respuesta.CERTIFICADO_CLIENTE_NO_INSTALADO, ex.Message, "XXXX", clientStoreName);
 
             }
 
