@@ -48,8 +48,7 @@ namespace NordeRen
                         Log.write(string.Format("Buscando archivos para enviar en la carpeta {0}...", PathPublicacion));
 
 
-                        DirectoryInfo dir = new DirectoryInfo(PathPublicacion);
-                        if (dir.GetFiles("*.txt").Length > 0)
+                        if (DirP.GetFiles("*.txt").Length > 0)
                         {
 
 

@@ -113,7 +113,7 @@ namespace NordeRen
             {
                 string rutaXML = string.Empty;
                 XmlPedido objPedido = new XmlPedido();
-                objPedido.moduloRioserv = modulo.ToString();
+                objPedido.moduloRioserv = modulo;
                 objPedido.funcion = "1";
                 objPedido.codproducto = codProducto;
                 objPedido.instancia = instancia;
@@ -250,7 +250,6 @@ namespace NordeRen
                                 { 
                                 
                                     Log.write("Iniciando descarga de archivo  \"" + archivosrend + "\"");
-                                    string rutaXMLArchDescarga = Path.Combine(pathRendiciones, Path.GetFileNameWithoutExtension(archivosrend) + ".xml");
                                     XmlPedido objPedidodescarga = new XmlPedido();
                                     objPedidodescarga.moduloRioserv = moduloRioserv;
                                     if (moduloRioserv == "P")
@@ -259,7 +258,7 @@ namespace NordeRen
                                         objPedidodescarga.funcion = "3";
                                     objPedidodescarga.codproducto = producto;
                                     objPedidodescarga.instancia = instancia;
-                                    objPedidodescarga.cuit = cuitNumber.ToString();
+                                    objPedidodescarga.cuit = cuitNumber;
                                     objPedidodescarga.directorioDownload = pathRendiciones;
                                     objPedidodescarga.tpoArchivo = "RND";
 
@@ -393,7 +392,6 @@ namespace NordeRen
                                 {
 
                                     Log.write("Iniciando descarga de archivo  \"" + archivosrend + "\"");
-                                    string rutaXMLArchDescarga = Path.Combine(pathRechazo, Path.GetFileNameWithoutExtension(nodoarchivo.InnerText) + ".xml");
                                     XmlPedido objPedidodescarga = new XmlPedido();
                                     objPedidodescarga.moduloRioserv = moduloRioserv;
                                     objPedidodescarga.funcion = "2";

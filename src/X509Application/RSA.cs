@@ -270,7 +270,6 @@ namespace X509Application
                     throw new Exception("ERROR - Certificate Stored - XMLParaneters" + ex.Message);
                 }
             }
-            XmlElement root = xml.DocumentElement;
             _MODULUS = xml.SelectSingleNode("RSAKeyValue/Modulus").InnerText;
             _EXPONENT = xml.SelectSingleNode("RSAKeyValue/Exponent").InnerText;
             if (ReturnTypeKey(key))

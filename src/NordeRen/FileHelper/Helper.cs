@@ -47,7 +47,7 @@ namespace NordeRen.FileHelper
              {
                  // This shifts each value by 128 instead of keeping its bits, so 0 becomes -128,
                  // 200 becomes 72 and 255 becomes 127.
-                 outSByteArray[i] = sbyte.Parse((inByteArray[i] - 128).ToString());
+                 outSByteArray[i] = (sbyte)(inByteArray[i] - 128);
              }
              return outSByteArray;
          }
@@ -58,20 +58,18 @@ namespace NordeRen.FileHelper
              for (int i = 0; i < inSByteArray.Length; i++)
              {
                  // This is the inverse shift of Bytes2SBytes: -128 becomes 0 and 72 becomes 200.
-                 outByteArray[i] = byte.Parse((inSByteArray[i] + 128).ToString());
+                 outByteArray[i] = (byte)(inSByteArray[i] + 128);
              }
              return outByteArray;
          }
 
          public static String ConvertByteToHexa(byte[] vdata)
          {
-             String[] tmparraySTRING = new String[vdata.Length];
              String strUTFHexValue = "";
              for (int i = 0; i < vdata.Length; i++)
              {
                  // The "x2" format writes two digits per byte, so {10, 255} gives "0aff".
-                 tmparraySTRING[i] = vdata[i].ToString("x2");
-                 strUTFHexValue += tmparraySTRING[i];
+                 strUTFHexValue += vdata[i].ToString("x2");
              }
 
              return strUTFHexValue;

@@ -260,7 +260,7 @@ namespace NordeRen.RSABCHelper
         } /* end of TripleDESEncrypt */
 		public bool TripleDESDecrypt(MemoryStream encContent, ref MemoryStream content, string encKeyfile)
         {
-            int dataToRead = (int.Parse(encContent.Length.ToString()));
+            int dataToRead = (int)encContent.Length;
             MemoryStream FileStreamInput = encContent;
             MemoryStream FileStreamOutput = new MemoryStream();
             Byte[] LLAVE = Convert.FromBase64String(encKeyfile);
