@@ -29,9 +29,6 @@ namespace NordeRen.FileHelper
             {
                 byte[] fileToDownload=reader.ReadBytes(System.Convert.ToInt32(longFile));
 
-                reader.Close();
-                fileSend.Close();
-
                 return new MemoryStream(fileToDownload);
             }
         }
@@ -60,9 +57,6 @@ namespace NordeRen.FileHelper
             using (BinaryReader reader = new BinaryReader(fileSend))
             {
                 byte[] fileToDownload = reader.ReadBytes(System.Convert.ToInt32(longFile));
-
-                reader.Close();
-                fileSend.Close();
 
                 return fileToDownload;
             }
@@ -110,7 +104,6 @@ namespace NordeRen.FileHelper
             using (System.IO.StreamReader sr = new System.IO.StreamReader(xmlFileName, Encoding.UTF8))
             {
                 xmlDoc.Load(sr);
-                sr.Close();
             }
             return xmlDoc.InnerXml;
         }  

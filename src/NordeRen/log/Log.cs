@@ -42,7 +42,6 @@ namespace NordeRen.log
                         {
                             eventLog1.Source = "NordeRen";
                             eventLog1.WriteEntry(mensaje);
-                            eventLog1.Close();
                         }
                     }
                     catch
